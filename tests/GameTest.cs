@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one static world, so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test starts on an empty world and a save file of its own; Boot starts the game as the player does.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+    const BindingFlags fieldFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+    protected readonly string prefsPath = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid() + ".json");
+    protected readonly StringWriter log = new StringWriter();
+    readonly TextWriter console = Console.Out;
+
+    protected GameTest()
+    {
+        Environment.SetEnvironmentVariable("PLAYERPREFS", prefsPath);
+        Engine.Reset();
+        Console.SetOut(log);
+    }
+
+    public void Dispose()
+    {
+        Engine.Reset();
+        Console.SetOut(console);
+        File.Delete(prefsPath);
+    }
+
+    protected static void Boot()
+    {
+        Engine.Boot(typeof(GameManager).Assembly);
+        Engine.Run(1f);
+    }
+
+    /// <summary>Quits and starts again on the same save file.</summary>
+    protected static void Restart()
+    {
+        Engine.Reset();
+        Boot();
+    }
+
+    protected static T Get<T>(object _target, string _field)
+    {
+        return (T)_target.GetType().GetField(_field, fieldFlags).GetValue(_target);
+    }
+
+    protected static void Set(object _target, string _field, object _value)
+    {
+        _target.GetType().GetField(_field, fieldFlags).SetValue(_target, _value);
+    }
+
+    protected static T Find<T>(string _name)
+    {
+        return GameObject.Find(_name).GetComponent<T>();
+    }
+}
