@@ -2,12 +2,16 @@ using UnityEngine;
 
 public class AnalyticsManager : MonoBehaviour
 {
-    /// <summary>
-    /// Awake is empty here, so this property stays null unless set elsewhere.
-    /// </summary>
     public static AnalyticsManager instance { get; private set; }
     private void Awake()
     {
+        if (instance != null)
+        {
+            Destroy(gameObject);
+            return;
+        }
+        instance = this;
+        DontDestroyOnLoad(gameObject);
     }
 
     private void OnDestroy()
