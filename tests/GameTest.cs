@@ -15,20 +15,27 @@ public abstract class GameTest : IDisposable
     const BindingFlags fieldFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
     protected readonly string prefsPath = Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid() + ".json");
     protected readonly StringWriter log = new StringWriter();
-    readonly TextWriter console = Console.Out;
+    readonly TextWriter console = Console.Out, errorConsole = Console.Error;
 
     protected GameTest()
     {
         Environment.SetEnvironmentVariable("PLAYERPREFS", prefsPath);
         Engine.Reset();
         Console.SetOut(log);
+        Console.SetError(log);
     }
 
+    /// <summary>
+    /// A test fails on any exception or error that the game logged, as Unity's console would show it.
+    /// </summary>
     public void Dispose()
     {
+        int errors = Engine.ErrorCount;
         Engine.Reset();
         Console.SetOut(console);
+        Console.SetError(errorConsole);
         File.Delete(prefsPath);
+        Assert.True(errors == 0, errors + " errors logged:\n" + log);
     }
 
     protected static void Boot()
