@@ -1134,9 +1134,14 @@ public class GameManager : MonoBehaviour
             {
                 StartCoroutine(ShowResultUI(true));
             }
+            else if(rematchAdWatched)
+            {
+                // The offer to save the cat comes once a match; a second fall loses at once.
+                StartCoroutine(ShowResultUI(false));
+            }
             else
             {
-                StartCoroutine(ShowResultUI(false));
+                StartCoroutine(AttemptToSaveCatWithAds());
             }
         }
     }
@@ -1819,6 +1824,14 @@ public class GameManager : MonoBehaviour
     #region About The Rate
     public void ToggleRateUsUi(bool _state)
     {
+        if(_state == true)
+        {
+            rateUsPanel.SetActive(true);
+            rateAnim.Play(rateAnimName[0]);
+            SetCurrentScene("RATE");
+            return;
+        }
+        StartCoroutine(CloseRateUsCorou());
     }
     IEnumerator CloseRateUsCorou()
     {

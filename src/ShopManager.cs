@@ -508,6 +508,7 @@ public class ShopManager : MonoBehaviour
     public void Initialize()
     {
         InitIAP();
+        LoadData();
 
         spotlightScale = defaultScale * highlightedScaleFactor;
 
@@ -951,6 +952,15 @@ public class ShopManager : MonoBehaviour
 
     public void OnWatchAdToEarnCoin()
     {
+        SDK.GetInstence().ShowADVideo(
+            delegate {
+                StartCoroutine(WatchAdEarnCoinCorou());
+                return;
+                },
+            delegate{
+                    return;
+                    }
+        );
     }
 
     IEnumerator WatchAdEarnCoinCorou()
