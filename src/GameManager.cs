@@ -1791,7 +1791,8 @@ public class GameManager : MonoBehaviour
     {
         for(int i=0; i<notificationObjPool.Count; i++)
         {
-            if(notificationObjPool[i].gameObject.activeInHierarchy == false)
+            // A notice queued for after the result is inactive too, but not free.
+            if(notificationObjPool[i].gameObject.activeInHierarchy == false && !standByNotification.Contains(notificationObjPool[i]))
             {
                 return notificationObjPool[i].gameObject;
             }
