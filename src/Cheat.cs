@@ -88,7 +88,6 @@ public class Cheat : MonoBehaviour
             bumperCats[i].owned = 1;
             _saver += bumperCats[i].id + ",";
             _saver += bumperCats[i].currentProgress + ",";
-            _saver += bumperCats[i].maxProgress + ",";
             _saver += bumperCats[i].owned + "|";
             // Already owned cats are flagged too.
             CatManager.instance.AddCatToAlert(bumperCats[i].id);

@@ -1363,7 +1363,7 @@ public class GameManager : MonoBehaviour
                 // straight to the cap, and a better match than before adds only the difference.
                 if(mainCharacterBumperCatRef.kill >= maxProgress)
                 {
-                    DailyMissionManager.instance.UpdateTodayMission(maxProgress);
+                    DailyMissionManager.instance.UpdateTodayMission(maxProgress - currentProgress);
                 }
                 else if(mainCharacterBumperCatRef.kill > currentProgress)
                 {

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -40,5 +41,101 @@ public class PartsTests : GameTest
 
         Assert.Equal(2f, go.transform.position.x, 2);
         Assert.Equal(0f, go.transform.position.z, 2);
+    }
+
+    static ButtonPopper NewPopper()
+    {
+        GameObject go = new GameObject("button");
+        ButtonPopper popper = go.AddComponent<ButtonPopper>();
+        popper.animator = go.AddComponent<Animator>();
+        return popper;
+    }
+
+    static bool Plays(ButtonPopper _popper, string _state) => _popper.animator.GetCurrentAnimatorStateInfo(0).IsName(_state);
+
+    [Fact]
+    public void ButtonPopperPressesRestsAndPopsButDoesNotPressWhilePopping()
+    {
+        ButtonPopper popper = NewPopper();
+
+        popper.OnPointerDown(null);
+        Assert.True(Plays(popper, popper.pressAnimName));
+        popper.OnPointerUp(null);
+        Assert.True(Plays(popper, popper.defaultAnimName));
+        popper.OnPointerClick(null);
+        Assert.True(Plays(popper, popper.popAnimName));
+        popper.OnPointerDown(null);
+        Assert.True(Plays(popper, popper.popAnimName));
+    }
+
+    [Fact]
+    public void ButtonPopperWithOutsideForceAnimatesOnlyWhileTheCoinButtonMay()
+    {
+        Boot();
+        ButtonPopper popper = NewPopper();
+        popper.outsideForce = true;
+
+        // The daily panel stops the coin button's animation until it closes.
+        DailyMissionManager.instance.OpenDailyMissionUI();
+        popper.OnPointerDown(null);
+        popper.OnPointerClick(null);
+        Assert.False(Plays(popper, popper.pressAnimName) || Plays(popper, popper.popAnimName));
+
+        DailyMissionManager.instance.CloseDailyMissionUI();
+        popper.OnPointerDown(null);
+        Assert.True(Plays(popper, popper.pressAnimName));
+        popper.OnPointerClick(null);
+        Assert.True(Plays(popper, popper.popAnimName));
+    }
+
+    [Fact]
+    public void FrameRateLimiterBelowSixtySleepsEachFrameAndKeepsAFloorOfFour()
+    {
+        FrameRateLimiter limiter = new GameObject("limiter").AddComponent<FrameRateLimiter>();
+        limiter.MaxFrames = 30;
+        Stopwatch watch = Stopwatch.StartNew();
+        // 30 frames of 1/60 s each wait 1000/30 - 16.7 = 16 ms.
+        Engine.Run(0.5f);
+        Assert.InRange(watch.ElapsedMilliseconds, 450L, 5000L);
+
+        limiter.MaxFrames = 60;
+        watch.Restart();
+        Engine.Run(0.5f);
+        Assert.InRange(watch.ElapsedMilliseconds, 0L, 300L);
+
+        limiter.MaxFrames = 1;
+        watch.Restart();
+        Engine.Step();
+        Assert.Equal(4f, limiter.MaxFrames);
+        Assert.InRange(watch.ElapsedMilliseconds, 220L, 5000L);
+    }
+
+    [Fact]
+    public void AdsControllerKeepsOneInstanceAndShowAdsEnablesTheBlocker()
+    {
+        GameObject first = new GameObject("ads");
+        AdsController ads = first.AddComponent<AdsController>();
+        GraphicRaycaster raycaster = first.AddComponent<GraphicRaycaster>();
+        raycaster.enabled = false;
+        Set(ads, "raycaster", raycaster);
+        GameObject second = new GameObject("ads copy");
+        second.AddComponent<AdsController>();
+        Engine.Step();
+
+        Assert.Same(ads, AdsController.instance);
+        Assert.True(second == null);
+        Assert.True(ads.ShowAds("video", null));
+        Assert.True(raycaster.enabled);
+    }
+
+    [Fact]
+    public void CameraShakeProjectileSetsItsAnimatorTrigger()
+    {
+        CameraShakeProjectile shake = new GameObject("camera").AddComponent<CameraShakeProjectile>();
+        shake.CamerShakeAnimator = shake.gameObject.AddComponent<Animator>();
+
+        shake.ShakeCamera();
+
+        Assert.Equal(new[] { "CameraShakeTrigger" }, shake.CamerShakeAnimator.triggers);
     }
 }
