@@ -478,7 +478,6 @@ public static class Bootstrap
 
         Set(_shop, "watchAdCoinAmount", 300);
         _shop.rotateDuration = 1f;
-        _shop.swipeLayer = 9;
         Set(_shop, "IAPItems", new[]
         {
             new IAPItem { id = "com.lifebelt.crowncat", iapType = 0, price = "¥6" },

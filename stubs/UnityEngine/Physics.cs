@@ -69,7 +69,6 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Collider collider { get; internal set; }
         public ContactPoint[] contacts { get; internal set; }
-        public Transform transform => gameObject.transform;
     }
 
     public static class Physics

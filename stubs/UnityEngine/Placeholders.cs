@@ -27,7 +27,6 @@ namespace UnityEngine
     {
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
         public void SetColor(string _name, Color _value) { colors[_name] = _value; }
-        public Color GetColor(string _name) => colors.TryGetValue(_name, out Color c) ? c : default;
         internal void CopyFrom(MaterialPropertyBlock _other)
         {
             colors.Clear();
@@ -59,9 +58,7 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
+        public void Play() { }
     }
 
     public struct AnimatorStateInfo
@@ -95,7 +92,6 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public float fieldOfView = 60f;
         public RenderTexture targetTexture;
         public float aspect => (float)Screen.width / Screen.height;
     }
@@ -169,8 +165,7 @@ namespace UnityEngine.Video
 {
     public class VideoPlayer : Behaviour
     {
-        public bool isPrepared { get; private set; }
-        public void Prepare() { isPrepared = true; }
+        public void Prepare() { }
     }
 }
 
