@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 static class Program
@@ -71,6 +72,24 @@ static class Program
                 string text = parts.Length > 2 ? _line.Substring(_line.IndexOf(parts[1], 5) + parts[1].Length).Trim() : "";
                 GameObject.Find(parts[1]).GetComponent<InputField>().text = text;
                 break;
+            // The EventSystem's part: pointer down, a frame, then pointer up and click, a frame.
+            case "press":
+                GameObject pressed = GameObject.Find(parts[1]);
+                foreach (IPointerDownHandler handler in pressed.GetComponents<IPointerDownHandler>())
+                {
+                    handler.OnPointerDown(new PointerEventData());
+                }
+                Engine.Step();
+                foreach (IPointerUpHandler handler in pressed.GetComponents<IPointerUpHandler>())
+                {
+                    handler.OnPointerUp(new PointerEventData());
+                }
+                foreach (IPointerClickHandler handler in pressed.GetComponents<IPointerClickHandler>())
+                {
+                    handler.OnPointerClick(new PointerEventData());
+                }
+                Engine.Step();
+                break;
             case "toggle":
                 Toggle toggle = GameObject.Find(parts[1]).GetComponent<Toggle>();
                 toggle.isOn = !toggle.isOn;
@@ -89,10 +108,26 @@ static class Program
         Type type = game.GetType(_parts[0]) ?? throw new ArgumentException("no type " + _parts[0]);
         UnityEngine.Object target = UnityEngine.Object.FindObjectOfType(type) ?? throw new ArgumentException("no live " + _parts[0]);
         string[] args = _parts.Skip(2).ToArray();
-        MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(m =>
-            m.Name == _parts[1] && m.GetParameters().Length >= args.Length && m.GetParameters().Count(p => !p.IsOptional) <= args.Length)
-            ?? throw new ArgumentException("no method " + _parts[1] + " taking " + args.Length + " arguments");
-        object[] values = method.GetParameters().Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
+        // Overloads are tried in order; the first whose arguments all convert is called.
+        MethodInfo method = null;
+        object[] values = null;
+        foreach (MethodInfo m in type.GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m =>
+            m.Name == _parts[1] && m.GetParameters().Length >= args.Length && m.GetParameters().Count(p => !p.IsOptional) <= args.Length))
+        {
+            try
+            {
+                values = m.GetParameters().Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
+                method = m;
+                break;
+            }
+            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException || e is ArgumentException)
+            {
+            }
+        }
+        if (method == null)
+        {
+            throw new ArgumentException("no method " + _parts[1] + " taking " + args.Length + " arguments that convert");
+        }
         try
         {
             object result = method.Invoke(target, values);

@@ -100,6 +100,14 @@ public static class Bootstrap
         return go.transform;
     }
 
+    /// <summary>A ButtonPopper with an Animator of its own, as the scene's buttons had.</summary>
+    static ButtonPopper Popper(Button _button)
+    {
+        ButtonPopper popper = _button.gameObject.AddComponent<ButtonPopper>();
+        popper.animator = _button.gameObject.AddComponent<Animator>();
+        return popper;
+    }
+
     static void Uis(Component _owner, Transform _parent, params string[] _fields)
     {
         foreach (string field in _fields)
@@ -240,7 +248,7 @@ public static class Bootstrap
         foreach (Vector3 position in wallPositions)
         {
             BoxCollider wall = Add<BoxCollider>("eliminate", map.mapModel.transform);
-            wall.tag = "Eliminate";
+            wall.gameObject.tag = "Eliminate";
             wall.transform.position = position;
             wall.size = position.x == 0f ? new Vector3(20f, 4f, 2f) : new Vector3(2f, 4f, 20f);
         }
@@ -338,11 +346,18 @@ public static class Bootstrap
         Panel(_gm, "levelUpSequenceUIPanel", generic, "levelUpSequenceCurrentLevelImage", "levelUpSequenceCurrentLevelName");
 
         Transform menu = MakeCanvas(_gm, "mainMenuCanvas", _scene, true);
-        Uis(_gm, Ui(_gm, "coinBGRT", menu), "coinAmountText", "coinDestination");
-        Uis(_gm, Ui(_gm, "expBGRT", menu), "expAmountText", "mainMenuExpBar", "expDestination");
+        // Canvases are centred on the origin; the counters stand at the top of the 1080 x 1920
+        // screen, and the reward icons fly to them in the flyingRewardPocket's frame.
+        Ui(_gm, "coinBGRT", menu).localPosition = new Vector3(-300f, 880f, 0f);
+        Ui(_gm, "expBGRT", menu).localPosition = new Vector3(300f, 880f, 0f);
+        Uis(_gm, _gm.coinBGRT, "coinAmountText");
+        Uis(_gm, _gm.expBGRT, "expAmountText", "mainMenuExpBar");
+        Uis(_gm, _gm.flyingRewardPocket, "coinDestination", "expDestination");
         Uis(_gm, menu, "rankNameText", "mainMenuRankIcon", "nameInputField", "mainMenuName", "startButton", "adGrowthButton", "mainMenuNoAdsIAPButton");
         Ui(_gm, "nameInputFieldEmptyIcon", menu, false);
         Ui(_gm, "getCoinButtonImage", Ui(_gm, "getCoinButton", menu));
+        Popper(_gm.getCoinButton).outsideForce = true;
+        Popper(_gm.startButton);
         Ui(_cats, "alertGO", menu, false);
         Transform dailyButton = Ui(_daily, "openDailyUIButton", menu);
         Uis(_daily, dailyButton, "mainMenuTimerText", "openDailyUIButtonAnim");

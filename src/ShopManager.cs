@@ -1358,6 +1358,7 @@ public class ShopManager : MonoBehaviour
                 }
 
                 GameManager.instance.SetIntAds(1);
+                GameManager.instance.SetAllAccess(1);
             }
             else
             {
@@ -1366,5 +1367,6 @@ public class ShopManager : MonoBehaviour
         }
 
         SaveData();
+        CatManager.instance.SaveData();
     }
 }

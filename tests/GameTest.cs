@@ -56,11 +56,6 @@ public abstract class GameTest : IDisposable
         return (T)_target.GetType().GetField(_field, fieldFlags).GetValue(_target);
     }
 
-    protected static void Set(object _target, string _field, object _value)
-    {
-        _target.GetType().GetField(_field, fieldFlags).SetValue(_target, _value);
-    }
-
     protected static T Find<T>(string _name)
     {
         return GameObject.Find(_name).GetComponent<T>();

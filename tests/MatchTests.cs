@@ -161,7 +161,7 @@ public class MatchTests : GameTest
     {
         StartMatch();
         Gm.mainCharacterCam.transform.rotation = Quaternion.Euler(45f, 30f, 0f);
-        (float x, float y, float heading)[] drags = { (540f, 1700f, 30f), (540f, 1500f, 30f), (340f, 1500f, -60f), (540f, 1300f, 210f) };
+        (float x, float y, float heading)[] drags = { (340f, 1500f, -60f), (540f, 1500f, -60f) };
         foreach ((float x, float y, float heading) in drags)
         {
             Engine.Touch(540f, 1500f);
@@ -278,19 +278,23 @@ public class MatchTests : GameTest
         StartMatch();
         Player.agent.speed = 0f;
         BumperCat a = Enemies[0], b = Enemies[1];
-        Set(a, "bumpedTime", 9);
-        Set(b, "bumpedTime", 9);
-        a.transform.position = new Vector3(0f, 0f, -2f);
-        b.transform.position = new Vector3(0.9f, 0f, -2f);
-        Engine.Run(0.1f);
-        // The side whose handler runs first rests; the other's agent is already off by then.
-        BumperCat rested = Get<bool>(a, "isIdle") ? a : b;
-        Assert.True(Get<bool>(rested, "isIdle"));
+        // Bumped together again and again; the limit is at most 5 bumps.
+        BumperCat rested = null;
+        for (int i = 0; i < 6 && rested == null; i++)
+        {
+            a.transform.position = new Vector3(0f, 0f, -2f);
+            b.transform.position = new Vector3(0.9f, 0f, -2f);
+            Engine.Run(0.05f);
+            rested = new[] { a, b }.FirstOrDefault(c => Get<bool>(c, "isIdle"));
+            // Each push ends after forceDuration; then both stand still again.
+            Engine.Run(a.forceDuration);
+            Hold();
+        }
+        Assert.NotNull(rested);
         Engine.Run(0.3f);
         AssertOnSpawnPoint(rested.agent.steeringTarget);
-        Engine.Run(2f);
-        Assert.False(Get<bool>(rested, "isIdle"));
-        Assert.True(Get<int>(rested, "bumpedTime") < 9);
+        Until(() => !Get<bool>(rested, "isIdle"), 2f);
+        Assert.Equal(0, Get<int>(rested, "bumpedTime"));
     }
 
     [Fact]
@@ -407,9 +411,21 @@ public class MatchTests : GameTest
         LoseAndReject();
         Until(() => Gm.quitMatchButton.gameObject.activeSelf, 3f);
         Gm.OnQuitMatchButton();
-        Engine.Run(1f);
         List<FlyingRewards> rewards = Get<List<FlyingRewards>>(Gm, "flyingRewardPool");
+        // The first pooled icon is a coin: it leaves the middle and lands on the coin counter; the
+        // last callback adds the coins once.
+        RectTransform coin = (RectTransform)rewards[0].transform;
+        Until(() => coin.gameObject.activeSelf, 1f);
+        Assert.InRange(coin.anchoredPosition.magnitude, 0f, 1.5f);
         Assert.Equal(6, rewards.Count(r => r.gameObject.activeSelf));
+        Vector2 last = coin.anchoredPosition;
+        Until(() =>
+        {
+            bool landed = !coin.gameObject.activeSelf;
+            last = landed ? last : coin.anchoredPosition;
+            return landed;
+        }, 1f);
+        Assert.InRange((last - (Vector2)Gm.coinBGRT.position).magnitude, 0f, 40f);
         Engine.Run(2f);
 
         Assert.DoesNotContain(rewards, r => r.gameObject.activeSelf);

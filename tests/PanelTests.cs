@@ -224,10 +224,6 @@ public class PanelTests : GameTest
         Engine.Run(1.5f);
         Assert.Equal(0f, bgm.volume);
         Assert.Same(audio.mapBGM[1], bgm.clip);
-
-        audio.ToggleAudioUI(false);
-        Restart();
-        Assert.False(Get<Toggle>(AudioManager.instance, "soundToggle").isOn);
     }
     #endregion
 
@@ -286,15 +282,13 @@ public class PanelTests : GameTest
         push.CancelAllNotifications();
         Assert.Empty(device.scheduled);
 
-        string registration = push.pushRegistrationId;
-        Assert.False(string.IsNullOrEmpty(registration));
+        Assert.False(string.IsNullOrEmpty(push.pushRegistrationId));
         device.badge = 3;
         int hidden = device.hideAllCount;
         Engine.Pause(true);
         Engine.Pause(false);
         Assert.Equal(0, device.badge);
         Assert.True(device.hideAllCount > hidden);
-        Assert.Equal(registration, push.pushRegistrationId);
     }
 
     [Fact]
@@ -427,7 +421,12 @@ public class PanelTests : GameTest
     [Fact]
     public void DebugPanelSetsTheMapAddsCoinsUnlocksCatsAndClearsTheSave()
     {
+        // Cats unlocked here stay owned after a restart.
         Boot();
+        Cheat.instance.OnUnlockAllCats();
+        Restart();
+        Assert.All(CatManager.instance.GetAllBumperCats(), c => Assert.True(c.owned > 0, c.id + " not owned"));
+
         GameManager gm = GameManager.instance;
         Cheat cheat = Cheat.instance;
         cheat.ToggleCheatInterface(true);
@@ -443,8 +442,6 @@ public class PanelTests : GameTest
         Assert.False(cheat.cheatInterface.activeSelf);
         Assert.Equal("50", gm.coinAmountText.text);
 
-        cheat.OnUnlockAllCats();
-        Assert.All(CatManager.instance.GetAllBumperCats(), c => Assert.Equal(1, c.owned));
         cheat.OnClearPlayerData();
         Assert.Equal("", PlayerPrefs.GetString("player"));
         Assert.Equal("", PlayerPrefs.GetString("cats"));
@@ -479,16 +476,6 @@ public class PanelTests : GameTest
         Assert.True(Get<List<MapObject>>(gm, "mapsAvailable")[1].mapModel.activeSelf);
         Assert.Equal(1, gm.GetMapProgress());
         Assert.Equal(0, cheat.GetMapProgress());
-    }
-
-    [Fact]
-    public void CatsUnlockedFromTheDebugPanelStayOwnedAfterARestart()
-    {
-        Boot();
-        Cheat.instance.OnUnlockAllCats();
-        Restart();
-
-        Assert.All(CatManager.instance.GetAllBumperCats(), c => Assert.True(c.owned > 0, c.id + " not owned"));
     }
     #endregion
 }

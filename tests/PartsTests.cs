@@ -9,27 +9,6 @@ using Xunit;
 public class PartsTests : GameTest
 {
     [Fact]
-    public void FlyingRewardFliesToItsTargetCallsBackOnceAndHides()
-    {
-        GameObject go = new GameObject("reward", typeof(RectTransform));
-        FlyingRewards reward = go.AddComponent<FlyingRewards>();
-        reward.thisRewardImage = go.AddComponent<Image>();
-        RectTransform rect = (RectTransform)go.transform;
-        int calls = 0;
-
-        reward.Initialize(new Vector2(300f, 400f), Vector2.zero, 0.75f, null, () => calls++, 0);
-        Engine.Run(0.5f);
-        Assert.True(go.activeSelf);
-        Assert.Equal(0, calls);
-        Assert.InRange(rect.anchoredPosition.y, -500f, 399f);
-
-        Engine.Run(1f);
-        Assert.False(go.activeSelf);
-        Assert.Equal(1, calls);
-        Assert.InRange((rect.anchoredPosition - new Vector2(300f, 400f)).magnitude, 0f, 40f);
-    }
-
-    [Fact]
     public void BulletMovesAlongItsForwardBySpeedPerSecond()
     {
         GameObject go = new GameObject("bullet");
@@ -43,20 +22,13 @@ public class PartsTests : GameTest
         Assert.Equal(0f, go.transform.position.z, 2);
     }
 
-    static ButtonPopper NewPopper()
-    {
-        GameObject go = new GameObject("button");
-        ButtonPopper popper = go.AddComponent<ButtonPopper>();
-        popper.animator = go.AddComponent<Animator>();
-        return popper;
-    }
-
     static bool Plays(ButtonPopper _popper, string _state) => _popper.animator.GetCurrentAnimatorStateInfo(0).IsName(_state);
 
     [Fact]
-    public void ButtonPopperPressesRestsAndPopsButDoesNotPressWhilePopping()
+    public void StartButtonPressesRestsAndPopsButDoesNotPressWhilePopping()
     {
-        ButtonPopper popper = NewPopper();
+        Boot();
+        ButtonPopper popper = GameManager.instance.startButton.GetComponent<ButtonPopper>();
 
         popper.OnPointerDown(null);
         Assert.True(Plays(popper, popper.pressAnimName));
@@ -69,11 +41,10 @@ public class PartsTests : GameTest
     }
 
     [Fact]
-    public void ButtonPopperWithOutsideForceAnimatesOnlyWhileTheCoinButtonMay()
+    public void CoinButtonAnimatesOnlyWhileTheCoinButtonMay()
     {
         Boot();
-        ButtonPopper popper = NewPopper();
-        popper.outsideForce = true;
+        ButtonPopper popper = GameManager.instance.getCoinButton.GetComponent<ButtonPopper>();
 
         // The daily panel stops the coin button's animation until it closes.
         DailyMissionManager.instance.OpenDailyMissionUI();
@@ -113,17 +84,16 @@ public class PartsTests : GameTest
     [Fact]
     public void AdsControllerKeepsOneInstanceAndShowAdsEnablesTheBlocker()
     {
-        GameObject first = new GameObject("ads");
-        AdsController ads = first.AddComponent<AdsController>();
-        GraphicRaycaster raycaster = first.AddComponent<GraphicRaycaster>();
-        raycaster.enabled = false;
-        Set(ads, "raycaster", raycaster);
+        Boot();
+        AdsController ads = AdsController.instance;
+        GraphicRaycaster raycaster = Get<GraphicRaycaster>(ads, "raycaster");
         GameObject second = new GameObject("ads copy");
         second.AddComponent<AdsController>();
         Engine.Step();
 
         Assert.Same(ads, AdsController.instance);
         Assert.True(second == null);
+        Assert.False(raycaster.enabled);
         Assert.True(ads.ShowAds("video", null));
         Assert.True(raycaster.enabled);
     }

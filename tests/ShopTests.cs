@@ -50,13 +50,21 @@ public class ShopTests : GameTest
         Engine.Run(1f);
     }
 
-    /// <summary>Puts cat _index in the spotlight, the line-up moved as a swipe leaves it.</summary>
+    /// <summary>Swipes the line-up, one cat a swipe, until cat _index stands in the spotlight.</summary>
     static void Spotlight(int _index)
     {
-        Transform lineUp = Ui<Transform>("lineUpParent");
-        lineUp.localPosition = new Vector3(-_index * Shop.adjacentDistance, lineUp.localPosition.y, lineUp.localPosition.z);
-        Set(Shop, "currentCatIndex", _index);
-        Shop.UpdateSpotlightCatInfo();
+        Shop.SetCanSwipe(true);
+        for (int at = Get<int>(Shop, "currentCatIndex"); at != _index; at += at < _index ? 1 : -1)
+        {
+            if (at < _index)
+            {
+                Swipe(800f, 300f);
+            }
+            else
+            {
+                Swipe(300f, 800f);
+            }
+        }
     }
 
     static void EarnCoins(int _amount)
@@ -122,8 +130,9 @@ public class ShopTests : GameTest
     [Fact]
     public void SpotlightShowsProgressAndTheButtonItsStateAllows()
     {
+        SeedPlayer(0, 1, 0, 0f, 0, DateTime.UtcNow.AddDays(1), 0, 0);
         Boot();
-        Dummy("CAT_2").currentProgress = 1;
+        CatManager.instance.UpdateDummyCatProgress();
         Shop.OpenShopMenu(0);
         Shop.SetCanSwipe(true);
         Swipe(300f, 800f);
@@ -307,21 +316,28 @@ public class ShopTests : GameTest
         Assert.Equal("MAINMENU", Get<string>(GameManager.instance, "currentScene"));
     }
 
-    // Job 20: the store inventory outlives lost progress; restore re-applies it after a restart.
+    // Job 20: the store inventory outlives lost progress; restore re-applies it after a restart and saves it.
     [Fact]
     public void RestoreReappliesSavedPurchasesAfterRestart()
     {
         Boot();
-        Shop.BuyIAP("com.lifebelt.starpack");
+        Shop.BuyIAP("com.lifebelt.allaccess");
         PlayerPrefs.SetString("cats", "");
         PlayerPrefs.SetString("player", "");
         Restart();
         Assert.Equal(0, Dummy("BAL_0").owned);
-        Assert.Equal(0, GameManager.instance.GetIntAds());
+        Assert.Equal(0, GameManager.instance.GetAllAccess());
 
         Shop.RestoreIAPLocally();
-        Assert.Equal(1, Dummy("BAL_0").owned);
         Assert.Equal(1, GameManager.instance.GetIntAds());
+        Assert.Equal(1, GameManager.instance.GetAllAccess());
+        Shop.OpenShopMenu(1);
+        Engine.Run(1f);
+        Assert.False(Shown("allAccessContainer"));
+
+        Restart();
+        Assert.All(CatManager.instance.GetAllBumperCats(), c => Assert.Equal(1, c.owned));
+        Assert.Equal(1, GameManager.instance.GetAllAccess());
     }
 
     // Job 21: the second day played unlocks the DAY cat at start, with its notice and the shop alert.

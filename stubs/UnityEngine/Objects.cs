@@ -27,7 +27,6 @@ namespace UnityEngine
             return ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object _o) => !IsNull(_o);
         public override bool Equals(object _other) => _other is Object o ? this == o : _other == null && destroyed;
         public override int GetHashCode() => base.GetHashCode();
         public override string ToString() => name;
@@ -38,7 +37,7 @@ namespace UnityEngine
             {
                 return;
             }
-            Engine.QueueDestroy(_obj is Transform t ? t.gameObject : _obj);
+            Engine.QueueDestroy(_obj);
         }
 
         /// <summary>
@@ -53,7 +52,6 @@ namespace UnityEngine
             return (T)Cloner.Clone(_original, _parent, _worldPositionStays);
         }
 
-        public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static T[] FindObjectsOfType<T>() where T : Component
         {
             return Engine.objects.Where(go => go.activeInHierarchy).SelectMany(go => go.components.OfType<T>()).ToArray();
@@ -137,6 +135,7 @@ namespace UnityEngine
             }
             return null;
         }
+        public T[] GetComponents<T>() => components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray();
         public T GetComponentInChildren<T>() where T : Component
         {
             T own = GetComponent<T>();
@@ -179,8 +178,6 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
-        public bool CompareTag(string _tag) => gameObject.CompareTag(_tag);
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(Type _type) => gameObject.GetComponent(_type);
         public T GetComponentInChildren<T>() where T : Component => gameObject.GetComponentInChildren<T>();
@@ -207,11 +204,11 @@ namespace UnityEngine
     public class Coroutine
     {
         internal readonly MonoBehaviour owner;
-        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal readonly IEnumerator routine;
         internal object waitingFor;
         internal int resumeFrame;
         internal float resumeTime;
-        internal Coroutine(MonoBehaviour _owner, IEnumerator _routine) { owner = _owner; stack.Push(_routine); }
+        internal Coroutine(MonoBehaviour _owner, IEnumerator _routine) { owner = _owner; routine = _routine; }
     }
 
     public class MonoBehaviour : Behaviour
@@ -229,11 +226,7 @@ namespace UnityEngine
         public Quaternion localRotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
 
-        public Transform parent
-        {
-            get => parentValue;
-            set => SetParent(value);
-        }
+        public Transform parent => parentValue;
         public int childCount => children.Count;
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 

@@ -9,16 +9,9 @@ namespace UnityEngine
     [Flags]
     public enum RigidbodyConstraints
     {
-        None = 0,
-        FreezePositionX = 2,
         FreezePositionY = 4,
-        FreezePositionZ = 8,
         FreezeRotationX = 16,
-        FreezeRotationY = 32,
-        FreezeRotationZ = 64,
-        FreezePosition = 14,
-        FreezeRotation = 112,
-        FreezeAll = 126
+        FreezeRotationZ = 64
     }
 
     public class Rigidbody : Component
@@ -45,10 +38,9 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center;
         public Vector3 size = Vector3.one;
 
-        internal Vector3 WorldCenter => transform.TransformPoint(center);
+        internal Vector3 WorldCenter => transform.position;
         internal Vector3 HalfExtents
         {
             get
@@ -67,7 +59,6 @@ namespace UnityEngine
     public class Collision
     {
         public GameObject gameObject { get; internal set; }
-        public Collider collider { get; internal set; }
         public ContactPoint[] contacts { get; internal set; }
     }
 
@@ -140,7 +131,7 @@ namespace UnityEngine
 
         static void Notify(Collider _self, Collider _other, Vector3 _point)
         {
-            Collision collision = new Collision { gameObject = _other.gameObject, collider = _other, contacts = new[] { new ContactPoint { point = _point } } };
+            Collision collision = new Collision { gameObject = _other.gameObject, contacts = new[] { new ContactPoint { point = _point } } };
             foreach (Component c in _self.gameObject.components.ToArray())
             {
                 if (c is MonoBehaviour && !c.destroyed)

@@ -6,10 +6,7 @@ namespace UnityEngine
 {
     public class Sprite : Object { }
     public class Texture : Object { }
-    public class Material : Object
-    {
-        public Color color = Color.white;
-    }
+    public class Material : Object { }
     public class AudioClip : Object { }
     public class AnimationClip : Object
     {
@@ -18,36 +15,20 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public int width, height;
-        public RenderTexture(int _width, int _height, int _depth) { width = _width; height = _height; }
+        public RenderTexture(int _width, int _height, int _depth) { }
         public void Release() { }
     }
 
     public class MaterialPropertyBlock
     {
-        readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        public void SetColor(string _name, Color _value) { colors[_name] = _value; }
-        internal void CopyFrom(MaterialPropertyBlock _other)
-        {
-            colors.Clear();
-            foreach (KeyValuePair<string, Color> pair in _other.colors)
-            {
-                colors[pair.Key] = pair.Value;
-            }
-        }
+        public void SetColor(string _name, Color _value) { }
     }
 
     public class Renderer : Component
     {
-        public bool enabled = true;
         public Material material;
-        MaterialPropertyBlock properties = new MaterialPropertyBlock();
-        public void GetPropertyBlock(MaterialPropertyBlock _block) { _block.CopyFrom(properties); }
-        public void SetPropertyBlock(MaterialPropertyBlock _block)
-        {
-            properties = new MaterialPropertyBlock();
-            properties.CopyFrom(_block);
-        }
+        public void GetPropertyBlock(MaterialPropertyBlock _block) { }
+        public void SetPropertyBlock(MaterialPropertyBlock _block) { }
     }
     public class MeshRenderer : Renderer { }
     public class SpriteRenderer : Renderer
@@ -123,7 +104,6 @@ namespace UnityEngine.UI
     public class Image : MonoBehaviour
     {
         public Sprite sprite;
-        public Color color = Color.white;
         public float fillAmount = 1f;
     }
     public class RawImage : MonoBehaviour
