@@ -40,7 +40,6 @@ namespace UnityEngine
     {
         public Vector3 size = Vector3.one;
 
-        internal Vector3 WorldCenter => transform.position;
         internal Vector3 HalfExtents
         {
             get
@@ -143,7 +142,7 @@ namespace UnityEngine
 
         static bool Overlap(BoxCollider _a, BoxCollider _b, out Vector3 _middle)
         {
-            Vector3 ca = _a.WorldCenter, cb = _b.WorldCenter, ha = _a.HalfExtents, hb = _b.HalfExtents;
+            Vector3 ca = _a.transform.position, cb = _b.transform.position, ha = _a.HalfExtents, hb = _b.HalfExtents;
             Vector3 min = new Vector3(Math.Max(ca.x - ha.x, cb.x - hb.x), Math.Max(ca.y - ha.y, cb.y - hb.y), Math.Max(ca.z - ha.z, cb.z - hb.z));
             Vector3 max = new Vector3(Math.Min(ca.x + ha.x, cb.x + hb.x), Math.Min(ca.y + ha.y, cb.y + hb.y), Math.Min(ca.z + ha.z, cb.z + hb.z));
             _middle = (min + max) * 0.5f;
@@ -158,7 +157,7 @@ namespace UnityEngine
             Vector3 d = _direction.normalized;
             foreach (BoxCollider box in Live<BoxCollider>().Where(b => b.enabled))
             {
-                Vector3 c = box.WorldCenter, h = box.HalfExtents;
+                Vector3 c = box.transform.position, h = box.HalfExtents;
                 float near = 0f, far = _maxDistance;
                 bool hit = true;
                 float[] o = { _origin.x - c.x, _origin.y - c.y, _origin.z - c.z };
