@@ -61,12 +61,13 @@ public class AudioManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Stored as "sfxVolume,bgmVolume", e.g. "1,0" means sound on and music off.
+    /// Stored as "sfxVolume,bgmVolume", e.g. "1,0" means sound on and music off. Volumes are
+    /// written with a point in every locale, so the comma stays the only separator.
     /// </summary>
     void SaveData()
     {
         var _audioInfo = string.Empty;
-        _audioInfo += sfxPlayer.volume.ToString() + "," + bgmPlayer.volume.ToString();
+        _audioInfo += sfxPlayer.volume.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + bgmPlayer.volume.ToString(System.Globalization.CultureInfo.InvariantCulture);
         PlayerPrefs.SetString("audio", _audioInfo);
     }
     void LoadData()
@@ -87,8 +88,8 @@ public class AudioManager : MonoBehaviour
         var _audioDatas = _audioInfo.Split(GameManager.spliter_coma, System.StringSplitOptions.RemoveEmptyEntries);
         for (int i = 0; i < _audioDatas.Length; i++)
         {
-            loopSFXPlayer.volume = sfxPlayer.volume = float.Parse(_audioDatas[0]);
-            bgmPlayer.volume = float.Parse(_audioDatas[1]);
+            loopSFXPlayer.volume = sfxPlayer.volume = float.Parse(_audioDatas[0], System.Globalization.CultureInfo.InvariantCulture);
+            bgmPlayer.volume = float.Parse(_audioDatas[1], System.Globalization.CultureInfo.InvariantCulture);
         }
         // Toggles are derived from the loaded volumes, where any volume above zero counts as on.
         UpdateToggleUI();

@@ -164,6 +164,12 @@ public class DailyMissionManager : MonoBehaviour
         }
 
         todayMission = GetDailyMissionWithId(idArr[2]);
+        // A saved mission that the list no longer holds is replaced, as an expired one is.
+        if (todayMission == null)
+        {
+            SetTodayMission();
+            return;
+        }
         int.TryParse(idArr[3], out todayMission.currentProgress);
 
         expireTimeString = expireTime.ToString();
@@ -247,9 +253,10 @@ public class DailyMissionManager : MonoBehaviour
     public void SetTodayMission()
     {
         rewardCollected = 0;
-        // Clears the cats for the new mission in memory only. The "catused" pref keeps its old
-        // value until SaveCatUsed runs.
+        // Clears the cats for the new mission, saved at once so a restart does not bring back
+        // the old ones.
         catUsedId = new List<string>();
+        SaveCatUsed();
 
         // With no matches played yet, the mission is always the fifth entry, so allDailyMission
         // needs at least five items. Otherwise any entry may be chosen, including yesterday's.
@@ -442,7 +449,7 @@ public class DailyMissionManager : MonoBehaviour
                 prizeBoxAnim.Play(prizeBoxAnimName[3]);
                 openDailyUIButtonAnim.Play(openDailyUIAnimName[1]);
                 inactiveButtonOverlay.SetActive(true);
-                openRewardButton.gameObject.SetActive(true);
+                openRewardButton.gameObject.SetActive(false);
                 glowObj.SetActive(false);
                 refreshMissionCompleteButton.gameObject.SetActive(true);
             }
@@ -454,6 +461,8 @@ public class DailyMissionManager : MonoBehaviour
             inactiveButtonOverlay.SetActive(false);
             glowObj.SetActive(true);
             dailyMissionCompletedObj.SetActive(false);
+            dailyMissionIncompleteObj.SetActive(true);
+            openRewardButton.gameObject.SetActive(false);
         }
     }
 
@@ -522,6 +531,10 @@ public class DailyMissionManager : MonoBehaviour
 
     public void OnOpenRewardButton()
     {
+        // A hidden button takes no tap, so the prize opens once until the panel shows it again.
+        if (!openRewardButton.gameObject.activeInHierarchy)
+            return;
+        openRewardButton.gameObject.SetActive(false);
         StartCoroutine(OpenPrizeCorou());
     }
 

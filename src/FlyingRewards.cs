@@ -76,8 +76,8 @@ public class FlyingRewards : MonoBehaviour
         // before it is used below.
         gameObject.SetActive(true);
         targetPos = _toPos;
-        thisRectTrans.position = _spawnPos;
-        initPos = thisRectTrans.position;
+        thisRectTrans.anchoredPosition = _spawnPos;
+        initPos = thisRectTrans.anchoredPosition;
         lerpDuration = lerpDura;
         ReachedTarget = _ReachedTarget;
     }

@@ -45,7 +45,8 @@ public class PushNotificationManager : MonoBehaviour
 
     private System.Action updateAction;
 
-    private int notificationsCount = 0;//알림 수(몇번 일어나는지)
+    // Counter ids start past the fixed ones: 1 (CatManager), 2 to 4 (Initialize), 5 (the daily mission).
+    private int notificationsCount = 6;//알림 수(몇번 일어나는지)
     private bool notificationsEnabled = true;//알림 가능(할지 말지)
 
     public static PushNotificationManager instance;
@@ -96,7 +97,7 @@ public class PushNotificationManager : MonoBehaviour
     //여기서는 푸시:알림등록 
     public void Initialize()
 	{
-        // The fixed ids 1, 3 and 4 share one id space with the counter ids handed out by
+        // The fixed ids 2, 3 and 4 lie below the counter ids handed out by
         // AddScheduledNotification. The three times come from the public fields and are not
         // checked against the minimum delay.
         UTNotifications.Manager.Instance.ScheduleNotification(firstNotiTime, "Meow..", "Let's Play!", (int)NOTIFICATIONTYPE.SCHEDULE, null, null, 1);
@@ -151,8 +152,8 @@ public class PushNotificationManager : MonoBehaviour
             return -1;
         }
 
-        // Ids come from a counter that starts at 0 on each run. That keeps them unique among the
-        // entries in notificationTimes, where Add would throw on a duplicate.
+        // Ids come from a counter that starts past the fixed ids on each run. That keeps them unique
+        // among the entries in notificationTimes, where Add would throw on a duplicate.
         int id = notificationsCount++;
 
         // A zero or negative interval schedules a single reminder. A positive one repeats every
@@ -277,8 +278,7 @@ public class PushNotificationManager : MonoBehaviour
         nextNotificationCheckTimer += Time.deltaTime;
         if (nextNotificationCheckTimer < timeToNextCheckStart)
             return;
-        // The check runs once. Polling stays off until the next AddScheduledNotification sets it
-        // again.
+        // Polling stops here and starts again below for the earliest reminder left, if any.
         updateAction = null;
 
         float timeToAdd = nextNotificationCheckTimer;
@@ -306,6 +306,13 @@ public class PushNotificationManager : MonoBehaviour
         {
             UTNotifications.Manager.Instance.CancelNotification(key);
             notificationTimes.Remove(key);
+        }
+        timeToNextCheckStart = 0;
+        foreach (float time in notificationTimes.Values)
+        {
+            if (timeToNextCheckStart == 0 || time - notificationMinimumDelay < timeToNextCheckStart)
+                timeToNextCheckStart = (int)(time - notificationMinimumDelay);
+            updateAction = UpdateCheckRemoveNotifications;
         }
     }
     #endregion

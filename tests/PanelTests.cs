@@ -93,6 +93,8 @@ public class PanelTests : GameTest
         int coins = gm.GetCurrentCoin();
         daily.OpenDailyMissionUI();
         Assert.Equal("1/1", Find<Text>("dailyMissionProgressText").text);
+        // A second tap while the box opens pays nothing more.
+        daily.OnOpenRewardButton();
         daily.OnOpenRewardButton();
         Engine.Run(3f);
         Assert.Equal(coins + 200, gm.GetCurrentCoin());
@@ -105,8 +107,10 @@ public class PanelTests : GameTest
         Assert.True(Get<GameObject>(daily, "inactiveButtonOverlay").activeSelf);
 
         daily.OpenDailyMissionUI();
+        Assert.False(Get<Button>(daily, "openRewardButton").gameObject.activeInHierarchy);
         daily.OnRefreshMissionButton();
         Engine.Run(1f);
+        Assert.True(Get<GameObject>(daily, "dailyMissionIncompleteObj").activeInHierarchy);
         Assert.StartsWith("0|", PlayerPrefs.GetString("dailymission"));
         Assert.Equal("0/" + daily.GetTodayMission().maxProgress, Find<Text>("dailyMissionProgressText").text);
         Assert.Contains(Manager.Instance.scheduled, n => n.id == 5);
@@ -140,13 +144,17 @@ public class PanelTests : GameTest
     }
 
     [Fact]
-    public void ExpiredMissionIsReplacedWithItsReminderAtLoadAndDuringPlay()
+    public void ExpiredOrRemovedMissionIsReplacedWithItsReminderAtLoadAndDuringPlay()
     {
         SeedMission("KILL_3", 2, DateTime.Now.AddDays(-1));
         Boot();
         Assert.Equal("PLAY_1", DailyMissionManager.instance.GetTodayMission().missionId);
         Assert.Equal(0, DailyMissionManager.instance.GetTodayMission().currentProgress);
         Assert.True(Manager.Instance.scheduled.Single(n => n.id == 5).date > DateTime.Now);
+
+        SeedMission("GONE_1", 1, DateTime.Now.AddHours(1));
+        Restart();
+        Assert.Equal("PLAY_1", DailyMissionManager.instance.GetTodayMission().missionId);
 
         SeedMission("KILL_3", 2, DateTime.Now.AddSeconds(3));
         Restart();
@@ -298,6 +306,7 @@ public class PanelTests : GameTest
         PushNotificationManager push = PushNotificationManager.instance;
         List<Manager.ScheduledNotification> scheduled = Manager.Instance.scheduled;
         int count = scheduled.Count;
+        List<Manager.ScheduledNotification> fixedOnes = scheduled.ToList();
 
         Assert.Equal(-1, push.AddScheduledNotification(PushNotificationManager.NOTIFICATIONTYPE.NEW, 9, true));
         Assert.Equal(count, scheduled.Count);
@@ -313,6 +322,8 @@ public class PanelTests : GameTest
 
         push.RemoveScheduledNotification(repeating);
         Assert.DoesNotContain(scheduled, n => n.id == repeating);
+        // The counter's ids leave the fixed reminders as they were.
+        Assert.All(fixedOnes, n => Assert.Contains(n, scheduled));
     }
 
     [Fact]

@@ -82,6 +82,25 @@ public class PartsTests : GameTest
     }
 
     [Fact]
+    public void FlyingRewardStartsAtItsSpawnPointInAnOffsetCanvasAndCallsBackOnce()
+    {
+        Boot();
+        // A screen-space canvas stands at the middle of the screen, so anchored and world points differ.
+        GameManager.instance.flyingRewardPocket.position = new Vector3(540f, 960f, 0f);
+        FlyingRewards reward = GameManager.instance.GetPooledFlyingReward().GetComponent<FlyingRewards>();
+        RectTransform rect = (RectTransform)reward.transform;
+        int calls = 0;
+
+        reward.Initialize(new Vector2(0f, 800f), new Vector2(1f, 1f), 0.75f, null, () => calls++);
+        Assert.Equal(new Vector2(1f, 1f), rect.anchoredPosition);
+        Engine.Run(1f);
+
+        Assert.Equal(1, calls);
+        Assert.False(reward.gameObject.activeSelf);
+        Assert.InRange((rect.anchoredPosition - new Vector2(0f, 800f)).magnitude, 0f, 40f);
+    }
+
+    [Fact]
     public void AdsControllerKeepsOneInstanceAndShowAdsEnablesTheBlocker()
     {
         Boot();
