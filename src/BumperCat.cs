@@ -264,7 +264,7 @@ public class BumperCat : MonoBehaviour
             deathOrder = GameManager.instance.maxEnemyCount - GameManager.instance.GetRemainingInMatchBumperCatCount();
 
             // Revert Kill
-            if (lastHitTimer > 0)
+            if (lastHitByPlayer >= 0)
             {
                 // The killer gets the victim's points plus one, e.g. a victim with 3 points gives
                 // 4.
@@ -345,8 +345,7 @@ public class BumperCat : MonoBehaviour
 
             if(isEnemy)
             {                
-                // otherBumperCat is used here without the null check made above.
-                if (otherBumperCat.isEnemy)
+                if (otherBumperCat != null && otherBumperCat.isEnemy)
                 {
                     catAS.PlayOneShot(AudioManager.instance.botBumpSFX);
                 }                
@@ -690,8 +689,8 @@ public class BumperCat : MonoBehaviour
                         FindNewTarget();
                     }
 
-                    // Target is another enemy
-                    if (target.isEnemy)
+                    // Target is another enemy; none when FindNewTarget found no opponent
+                    if (target != null && target.isEnemy)
                     {
                         // If target is still standing up. Go for them
                         // If it has no target. which means it has fallen, then find a new target
@@ -708,7 +707,7 @@ public class BumperCat : MonoBehaviour
                         }
                     }
                     // Or Player
-                    else if (target.isMainCharacter)
+                    else if (target != null && target.isMainCharacter)
                     {
                         // If target is still standing up
                         if (!isPushingCat && !target.landingFailed)

@@ -33,9 +33,8 @@ public class CameraShake : MonoBehaviour
 
             shakeDuration -= Time.deltaTime * decreaseFactor;
         }
-        // Shaking stops once shakeAmount hits zero even if shakeDuration remains; then the camera
-        // snaps back.
-        if (shakeAmount > 0)
+        // Shaking stops once shakeAmount or shakeDuration runs out; then the camera snaps back.
+        if (shakeAmount > 0 && shakeDuration > 0)
         {
             shakeAmount -= Time.deltaTime * decreaseFactor;
         }

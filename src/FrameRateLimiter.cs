@@ -4,6 +4,8 @@ using System.Threading;
 public class FrameRateLimiter : MonoBehaviour
 {
     public float MaxFrames = 9999;
+    // Time since the last sleep ended: the frame's own work, which deltaTime mixes with that sleep.
+    System.Diagnostics.Stopwatch frameWatch = System.Diagnostics.Stopwatch.StartNew();
 
     // Start is called before the first frame update
     void Start()
@@ -22,13 +24,14 @@ public class FrameRateLimiter : MonoBehaviour
         
         if (MaxFrames < 60)
         {
-            // At 30 with a 10 ms last frame, this blocks the main thread for 23 ms.
-            int sleepTime = (int)((1000d / MaxFrames) - Time.deltaTime * 1000);
+            // At 30 with 10 ms of work since the last sleep, this blocks the main thread for 23 ms.
+            int sleepTime = (int)((1000d / MaxFrames) - frameWatch.Elapsed.TotalMilliseconds);
 
             if (sleepTime > 0)
                 Thread.Sleep(sleepTime);
             
                 
         }
+        frameWatch.Restart();
     }
 }

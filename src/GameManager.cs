@@ -438,7 +438,8 @@ public class GameManager : MonoBehaviour
             UpdateNameUI();
             return;
         }
-        currentName = nameInputField.text;
+        // The save's field separator is left out, so the fields after the name keep their places.
+        currentName = nameInputField.text.Replace("|", string.Empty);
         UpdateNameUI();
         SaveData();
     }
@@ -573,9 +574,8 @@ public class GameManager : MonoBehaviour
         float expToNextLevel = GetRankExpReq(nextLevel) - GetRankExpReq(currentLevel);
         
         expAmountText.text = string.Format("{0}/{1}",currentEXPShow,expToNextLevel);
-        // If two ranks share the same expReq, the divisor is 0 and the fill becomes NaN or
-        // infinity.
-        mainMenuExpBar.fillAmount = currentEXPShow/expToNextLevel;
+        // On the last rank nextLevel is clamped to it, so the divisor is 0 and the bar shows full.
+        mainMenuExpBar.fillAmount = expToNextLevel > 0 ? currentEXPShow/expToNextLevel : 1f;
 
         //max exp check
         if(nextLevel >= rankDb.Length-1 && exp >= GetRankExpReq(nextLevel)) //last rank and exp that suppose to be max exp size
@@ -603,9 +603,9 @@ public class GameManager : MonoBehaviour
             nameInputFieldEmptyIcon.gameObject.SetActive(true);
         }
 
-        // Exact, case-sensitive match; any other name, including the default set in the field
-        // initializer, gets the changed colour.
-        if(string.Compare(currentName,"Player") == 0)
+        // Exact, case-sensitive match with the default set in the field initializer; any other
+        // name gets the changed colour.
+        if(string.Compare(currentName,"玩家1") == 0)
         {
             mainMenuName.color = playerNameColorDefault;
         }
@@ -817,8 +817,8 @@ public class GameManager : MonoBehaviour
     }
     public BumperCat GetRandomPooledBumperCat()
     {
-        // The static rnd is created in SetupMatch and in the target pickers; it must exist before
-        // the first call.
+        // The static rnd is created in SetupMatch, or by the target pickers if missing; it must
+        // exist before the first call.
         int rndIndex = rnd.Next(CatManager.instance.GetPoolOfBumperCat().Count);
         BumperCat BumperCat = CatManager.instance.GetPoolOfBumperCat()[rndIndex];
 
@@ -913,9 +913,8 @@ public class GameManager : MonoBehaviour
 
         if(filteredTargetBumperCat.Count > 0)
         {
-            // Reseeded on every call; several calls inside the same clock tick can draw the same
-            // sequence.
-            rnd = new System.Random();
+            // The generator seeded in SetupMatch is kept, so calls in one frame draw apart.
+            rnd = rnd ?? new System.Random();
             int rndIndex = rnd.Next(filteredTargetBumperCat.Count);
             returnBumperCat = filteredTargetBumperCat[rndIndex];
             if(string.Compare(returnBumperCat.playerName,_currentBumperCat.playerName) == 0)
@@ -994,9 +993,7 @@ public class GameManager : MonoBehaviour
             {
                 if(!inMatchBumperCat[i].isEliminated && inMatchBumperCat[i].agent.enabled == true)
                 {
-                    // The chosen target is discarded here; the call only has side effects inside
-                    // the picker.
-                    GetTargetForEnemyBumperCat(inMatchBumperCat[i]);
+                    inMatchBumperCat[i].target = GetTargetForEnemyBumperCat(inMatchBumperCat[i]);
                 }
             }
             else if(inMatchBumperCat[i].isMainCharacter)
@@ -1021,7 +1018,7 @@ public class GameManager : MonoBehaviour
     }
     public void GetRandomIdleTargetForEnemyBumperCat(BumperCat _currentBumperCat)
     {
-        rnd = new System.Random();
+        rnd = rnd ?? new System.Random();
         int rndIndex = rnd.Next(inMatchSpawnPoint.Count);
         Transform rndTarget = inMatchSpawnPoint[rndIndex];
         _currentBumperCat.SetIdleTarget(rndTarget);
@@ -1565,8 +1562,9 @@ public class GameManager : MonoBehaviour
         while(matchStarted)
         {
             // Checked once a second, so the win can show up to a second after the last enemy
-            // falls; EndMatch ignores repeat calls.
-            if(GetRemainingInMatchBumperCatCount() <= 1)
+            // falls; EndMatch ignores repeat calls. A fallen player, though saved and not yet
+            // back, has not won.
+            if(GetRemainingInMatchBumperCatCount() <= 1 && !mainCharacterBumperCatRef.isEliminated)
             {
                 EndMatch(true);
             }
@@ -2071,7 +2069,7 @@ public class GameManager : MonoBehaviour
     }
     public void OnConfirmNameChange(string _name)
     {
-        currentName = _name;
+        currentName = _name.Replace("|", string.Empty);
         SaveData();
     }
     public void ChangeCoinButtonSprite(Sprite _sprite = null)

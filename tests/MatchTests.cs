@@ -60,9 +60,7 @@ public class MatchTests : GameTest
     {
         if (_hitter >= 0)
         {
-            // The credit counts once the hit has aged a frame, as after a real bump.
             _cat.RegisterHitByPlayer(_hitter);
-            Engine.Step();
         }
         _cat.transform.position = wall;
         Engine.Run(0.05f);
@@ -270,6 +268,11 @@ public class MatchTests : GameTest
         }
         KnockOut(e[0], -1);
         Assert.All(e.Skip(1), c => Assert.True(c.target != null && c.target != e[0] && c.target != c));
+
+        // The refresh that a knock-out calls hands each standing enemy a target.
+        e[1].target = null;
+        Gm.RefreshAllActiveInMatchEnemyTarget();
+        Assert.True(e[1].target != null && e[1].target != e[1]);
     }
 
     [Fact]
@@ -381,6 +384,24 @@ public class MatchTests : GameTest
         Engine.Run(1.5f);
         Assert.False(Gm.saveCatWatchAdPanel.activeSelf);
         Assert.True(Gm.loseHeader.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void SavedCatFacingTheLastStandingEnemyHasNotWon()
+    {
+        StartMatch();
+        Enemies.Skip(1).ToList().ForEach(c => KnockOut(c, -1));
+        Engine.Run(0.45f);
+        KnockOut(Player, -1);
+        Engine.Run(1.1f);
+        // The match's check each second (at 2 s) falls in the half second before the cat stands again.
+        Gm.ConfirmToSaveCatWithAds();
+        Engine.Run(2f);
+
+        Assert.False(Gm.resultPanel.activeSelf);
+        Assert.Equal(0, Gm.GetTotalGamesWon());
+        Assert.False(Player.isEliminated);
+        Assert.True(Gm.GetIsMatchStarted());
     }
 
     [Fact]

@@ -65,9 +65,9 @@ public class PartsTests : GameTest
         FrameRateLimiter limiter = new GameObject("limiter").AddComponent<FrameRateLimiter>();
         limiter.MaxFrames = 30;
         Stopwatch watch = Stopwatch.StartNew();
-        // 30 frames of 1/60 s each wait 1000/30 - 16.7 = 16 ms.
+        // 30 frames at 30 a second take a second, the frames' own work included.
         Engine.Run(0.5f);
-        Assert.InRange(watch.ElapsedMilliseconds, 450L, 5000L);
+        Assert.InRange(watch.ElapsedMilliseconds, 900L, 5000L);
 
         limiter.MaxFrames = 60;
         watch.Restart();

@@ -100,6 +100,12 @@ public class StartTests : GameTest
 
         Restart();
         Assert.Equal("Mia", GameManager.instance.mainMenuName.text);
+
+        // The save's separator is left out of a name, so the fields after it keep their places.
+        GameManager.instance.nameInputField.text = "Mi|a";
+        GameManager.instance.SetName();
+        Restart();
+        Assert.Equal("Mia", GameManager.instance.mainMenuName.text);
     }
 
     [Fact]
