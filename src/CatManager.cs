@@ -443,7 +443,8 @@ public class CatManager : MonoBehaviour
 
     public void RemoveCatAlert(string _id)
     {
-        for (int i = 0; i < alertCatId.Count; i++)
+        // Backwards, so a copy shifted into a removed slot is still checked.
+        for (int i = alertCatId.Count - 1; i >= 0; i--)
         {
             if (string.Compare(_id, alertCatId[i]) == 0)
             {

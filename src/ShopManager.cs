@@ -389,20 +389,20 @@ public class ShopManager : MonoBehaviour
 
                 if(currentTouch.position.x < lastTouchPosition.x)
                 {
-                    currentDirection = DIRECTION.LEFT;
+                    CurrentDirection = DIRECTION.LEFT;
                     lineUpParent.localPosition = Vector3.Lerp(lineUpParent.localPosition, new Vector3(lineUpParent.localPosition.x - moveBy, inlineY, inlineZ), Time.deltaTime);
 
                     SwipeLeft();
                 }
                 else if(currentTouch.position.x > lastTouchPosition.x)
                 {
-                    currentDirection = DIRECTION.RIGHT;
+                    CurrentDirection = DIRECTION.RIGHT;
                     lineUpParent.localPosition = Vector3.Lerp(lineUpParent.localPosition, new Vector3(lineUpParent.localPosition.x + moveBy, inlineY, inlineZ), Time.deltaTime);
                     
                     SwipeRight();
                 }
 
-                lastTouchPosition = Input.mousePosition;
+                lastTouchPosition = currentTouch.position;
             }
 
             if(tooManyFingers)
@@ -477,6 +477,11 @@ public class ShopManager : MonoBehaviour
 
                     UpdateSpotlightCatInfo();
                 }
+            }
+            else
+            {
+                // Already aligned, as after a tap: the touch ends, so the spotlight cat is raised again.
+                isScreenTouched = false;
             }
         }
         else
@@ -853,19 +858,19 @@ public class ShopManager : MonoBehaviour
 
     private void SwipeLeft()
     {
-        if (leftCatIndex >= 0 && leftCatIndex < totalCats - 1)
+        if (leftCatIndex >= 0 && leftCatIndex < totalCats)
         {
             selectableCatArray[leftCatIndex].localScale = Vector3.Lerp(selectableCatArray[leftCatIndex].localScale, defaultScale, Time.deltaTime * onDragScaleSpeed);
         }
 
-        if (rightCatIndex >= 0 && rightCatIndex < totalCats - 1)
+        if (rightCatIndex >= 0 && rightCatIndex < totalCats)
         {
             selectableCatArray[rightCatIndex].localScale = Vector3.Lerp(selectableCatArray[rightCatIndex].localScale, spotlightScale, Time.deltaTime * onDragScaleSpeed);
         }
 
-        if (middleCatIndex >= 0 && middleCatIndex < totalCats - 1)
+        if (middleCatIndex >= 0 && middleCatIndex < totalCats)
         {
-            selectableCatArray[middleCatIndex].localScale = Vector3.Lerp(selectableCatArray[rightCatIndex].localScale, defaultScale, Time.deltaTime * onDragScaleSpeed);
+            selectableCatArray[middleCatIndex].localScale = Vector3.Lerp(selectableCatArray[middleCatIndex].localScale, defaultScale, Time.deltaTime * onDragScaleSpeed);
         }
     }
 
