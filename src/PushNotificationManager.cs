@@ -176,8 +176,8 @@ public class PushNotificationManager : MonoBehaviour
         notificationTimes.Add(id, notificationWorldTime);
 
         // The check starts the minimum delay before the earliest due time. For example, a reminder
-        // due at 35 sets the start to 25, unless an earlier start is already set.
-        if (timeToNextCheckStart == 0 || notificationWorldTime - notificationMinimumDelay < timeToNextCheckStart)
+        // due at 35 sets the start to 25, unless polling already waits for an earlier start.
+        if (updateAction == null || notificationWorldTime - notificationMinimumDelay < timeToNextCheckStart)
             timeToNextCheckStart = notificationWorldTime - (int)notificationMinimumDelay;
 
         updateAction = UpdateCheckRemoveNotifications;
@@ -278,7 +278,8 @@ public class PushNotificationManager : MonoBehaviour
         nextNotificationCheckTimer += Time.deltaTime;
         if (nextNotificationCheckTimer < timeToNextCheckStart)
             return;
-        // Polling stops here and starts again below for the earliest reminder left, if any.
+        // Polling stops here and starts again below for the earliest reminder left, if any. A start
+        // of 0 is a real one: a reminder left with just over the minimum delay is checked each frame.
         updateAction = null;
 
         float timeToAdd = nextNotificationCheckTimer;
@@ -310,7 +311,7 @@ public class PushNotificationManager : MonoBehaviour
         timeToNextCheckStart = 0;
         foreach (float time in notificationTimes.Values)
         {
-            if (timeToNextCheckStart == 0 || time - notificationMinimumDelay < timeToNextCheckStart)
+            if (updateAction == null || time - notificationMinimumDelay < timeToNextCheckStart)
                 timeToNextCheckStart = (int)(time - notificationMinimumDelay);
             updateAction = UpdateCheckRemoveNotifications;
         }

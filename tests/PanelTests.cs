@@ -332,13 +332,18 @@ public class PanelTests : GameTest
         Boot();
         PushNotificationManager push = PushNotificationManager.instance;
         int soon = push.AddScheduledNotification(PushNotificationManager.NOTIFICATIONTYPE.NEW, 15);
-        int later = push.AddScheduledNotification(PushNotificationManager.NOTIFICATIONTYPE.MISSION, 600);
+        int next = push.AddScheduledNotification(PushNotificationManager.NOTIFICATIONTYPE.SCHEDULE, 60);
+        int later = push.AddScheduledNotification(PushNotificationManager.NOTIFICATIONTYPE.MISSION, 120);
 
         // The check starts the minimum delay (10 s) before the first one is due.
         Engine.Run(4f);
         Assert.Contains(Manager.Instance.scheduled, n => n.id == soon);
         Engine.Run(2f);
         Assert.DoesNotContain(Manager.Instance.scheduled, n => n.id == soon);
+        Assert.Contains(Manager.Instance.scheduled, n => n.id == next);
+        // Each later reminder is checked in turn.
+        Engine.Run(50f);
+        Assert.DoesNotContain(Manager.Instance.scheduled, n => n.id == next);
         Assert.Contains(Manager.Instance.scheduled, n => n.id == later);
     }
     #endregion
