@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 5 to 14: a match from the start button to the menu. Cats are placed by hand where an outcome
+/// A match from the start button to the menu. Cats are placed by hand where an outcome
 /// must not depend on the shuffled spawn points.
 /// </summary>
 public class MatchTests : GameTest

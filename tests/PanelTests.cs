@@ -8,7 +8,7 @@ using UTNotifications;
 using Xunit;
 
 /// <summary>
-/// Jobs 22-28: the menu panels (daily mission, audio, notices, reminders, back key, rate prompt, debug).
+/// The menu panels (daily mission, audio, notices, reminders, back key, rate prompt, debug).
 /// </summary>
 public class PanelTests : GameTest
 {

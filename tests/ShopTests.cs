@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Skin shop, coin shop, purchases, restore and unlocks by progress (JOBS.md 15 to 21).
+/// Skin shop, coin shop, purchases, restore and unlocks by progress.
 /// Line-up order as Bootstrap builds it: CAT_0 (owned), CAT_1 COIN 300, CAT_2 ELIM 3, CAT_3 WIN 1,
 /// CAT_4 DAY 2, CAT_5 RANK 1, CAT_6 PLAY 3, CAT_7 IAP crowncat, BAL_0 IAP starpack.
 /// </summary>
@@ -96,7 +96,6 @@ public class ShopTests : GameTest
         return _names.OrderBy(s => s, StringComparer.Ordinal).ToArray();
     }
 
-    // Job 15
     [Fact]
     public void SkinShopShowsSpotlightCatSwipesBothWaysAndCloses()
     {
@@ -178,7 +177,6 @@ public class ShopTests : GameTest
         Assert.Equal("", PlayerPrefs.GetString("alert"));
     }
 
-    // Job 16
     [Fact]
     public void CoinUnlockPaysOwnsLerpsAndIsKeptOverRestart()
     {
@@ -221,7 +219,6 @@ public class ShopTests : GameTest
         Assert.Equal(600, GameManager.instance.GetCurrentCoin());
     }
 
-    // Job 17
     [Fact]
     public void EquipMakesSpotlightCatTheMenuCatKeptOverRestart()
     {
@@ -241,7 +238,7 @@ public class ShopTests : GameTest
         Assert.Equal(1, spot.childCount);
     }
 
-    // Job 18: bought from its skin-page button, the pack owns its cats at once without a "new" flag.
+    // Bought from its skin-page button, the pack owns its cats at once without a "new" flag.
     [Fact]
     public void PackAndSingleCatBoughtFromTheSkinPageAreOwned()
     {
@@ -293,7 +290,6 @@ public class ShopTests : GameTest
         Assert.Equal("com.lifebelt.noads|com.lifebelt.starpack|com.lifebelt.allaccess|", PlayerPrefs.GetString("iapinventory"));
     }
 
-    // Job 19
     [Fact]
     public void CoinShopShowsPricesPaysTheWatchedAdAndCloses()
     {
@@ -316,7 +312,7 @@ public class ShopTests : GameTest
         Assert.Equal("MAINMENU", Get<string>(GameManager.instance, "currentScene"));
     }
 
-    // Job 20: the store inventory outlives lost progress; restore re-applies it after a restart and saves it.
+    // The store inventory outlives lost progress; restore re-applies it after a restart and saves it.
     [Fact]
     public void RestoreReappliesSavedPurchasesAfterRestart()
     {
@@ -340,7 +336,7 @@ public class ShopTests : GameTest
         Assert.Equal(1, GameManager.instance.GetAllAccess());
     }
 
-    // Job 21: the second day played unlocks the DAY cat at start, with its notice and the shop alert.
+    // The second day played unlocks the DAY cat at start, with its notice and the shop alert.
     [Fact]
     public void SecondDayPlayedUnlocksTheDayCatAtStart()
     {

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Jobs 1-4: the start, the name, the ad growth and the video coins, as the menu's buttons call them.
+/// The start, the name, the ad growth and the video coins, as the menu's buttons call them.
 /// </summary>
 public class StartTests : GameTest
 {
