@@ -722,7 +722,7 @@ public class BumperCat : MonoBehaviour
                         {
                             // If only 2 cat left (you and em)
                             // If it has no target. which means it has fallen
-                            if (GameManager.instance.GetRemainingInMatchBumperCatCount() <= (1))
+                            if (GameManager.instance.GetRemainingInMatchBumperCatCount() <= 1)
                             {
                                 isIdle = true;
                             }
@@ -736,7 +736,7 @@ public class BumperCat : MonoBehaviour
                 else // Go Idle
                 {
                     // Only if there are more than 1 alive, then find new target
-                    if (GameManager.instance.GetRemainingInMatchBumperCatCount() > (1))
+                    if (GameManager.instance.GetRemainingInMatchBumperCatCount() > 1)
                     {
                         FindNewTarget();
                     }
@@ -761,7 +761,7 @@ public class BumperCat : MonoBehaviour
                     if (CheckDestinationReached())
                     {
                         // Only stop idle if other opponent are more than 1
-                        if (GameManager.instance.GetRemainingInMatchBumperCatCount() > (1))
+                        if (GameManager.instance.GetRemainingInMatchBumperCatCount() > 1)
                         {
                             isIdle = false;
                         }
@@ -788,7 +788,7 @@ public class BumperCat : MonoBehaviour
 
         if (!isIdle)
         {
-            if (GameManager.instance.GetRemainingInMatchBumperCatCount() > (1))
+            if (GameManager.instance.GetRemainingInMatchBumperCatCount() > 1)
             {                
                 target = GameManager.instance.GetTargetForEnemyBumperCat(this); 
             }

@@ -96,7 +96,7 @@ public class CatManager : MonoBehaviour
         {
             Debug.Log("PlayerPrefs for [cats] not found");
             int timeToWait = GameManager.instance.GetNextPlayTime();
-            UTNotifications.Manager.Instance.ScheduleNotification(timeToWait, "Play now to get a new cat!", "", 1);
+            UTNotifications.Manager.Instance.ScheduleNotification(timeToWait, "Play now to get a new cat!", "", (int)PushNotificationManager.NOTIFICATIONTYPE.NEW);
             return;
         }
 

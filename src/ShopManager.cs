@@ -312,7 +312,7 @@ public class ShopManager : MonoBehaviour
 
                 if (normalizedSwipeDistance < -swipeThreshold || normalizedSwipeDistance > swipeThreshold)
                 {
-                    remainder += normalizedSwipeDistance > 0 ? -adjacentDistance : normalizedSwipeDistance < 0 ? adjacentDistance : (0);
+                    remainder += normalizedSwipeDistance > 0 ? -adjacentDistance : normalizedSwipeDistance < 0 ? adjacentDistance : 0;
                     if (Mathf.Abs(remainder) > adjacentDistance)
                     {
                         remainder %= adjacentDistance;
@@ -443,7 +443,7 @@ public class ShopManager : MonoBehaviour
 
                 if (normalizedSwipeDistance < -swipeThreshold || normalizedSwipeDistance > swipeThreshold)
                 {
-                    remainder += normalizedSwipeDistance > 0 ? -adjacentDistance : normalizedSwipeDistance < 0 ? adjacentDistance : (0);
+                    remainder += normalizedSwipeDistance > 0 ? -adjacentDistance : normalizedSwipeDistance < 0 ? adjacentDistance : 0;
                     if(Mathf.Abs(remainder) > adjacentDistance)
                     {
                         remainder %= adjacentDistance;
@@ -1337,9 +1337,7 @@ public class ShopManager : MonoBehaviour
             {
                 foreach (var item in CatManager.instance.GetBumperCatsWithIAP(iap))
                 {
-                    {
-                        item.owned = 1;
-                    }
+                    item.owned = 1;
                 }
             }
             else if(iap.iapType == 1) //Ads
