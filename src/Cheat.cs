@@ -32,10 +32,9 @@ public class Cheat : MonoBehaviour
     {
         if (fpsText != null)
         {
-            float fps = 0f;
             // Unscaled time keeps the reading independent of timeScale. For example, a 0.016 s
             // frame shows 62.
-            fps = (int)(1f / Time.unscaledDeltaTime);
+            float fps = (int)(1f / Time.unscaledDeltaTime);
             fpsText.text = "FPS: " + fps;
         }
     }

@@ -289,8 +289,6 @@ public class DailyMissionManager : MonoBehaviour
 
         expireTime = DateTime.Parse(expireTimeString);
 
-        var totalTime = (expireTime - DateTime.Now).TotalSeconds;
-
         if (dailyMissionUI.activeInHierarchy)
         {
             UpdateDailyMissionUI();

@@ -637,7 +637,6 @@ public class GameManager : MonoBehaviour
     {
         AudioManager.instance.PlayCoinEndSFX();
         float toAddCoin = _amount;
-        float currentCoinFlow = _amount;
         float currentNumberToShow = coin;
         
         //where to stop
@@ -647,7 +646,6 @@ public class GameManager : MonoBehaviour
             while(toAddCoin > 0)
             {
                 toAddCoin -= toAddCoinPerFrame;
-                currentCoinFlow += toAddCoinPerFrame;
                 currentNumberToShow += toAddCoinPerFrame;
                 // Stops before drawing an overshoot; the exact total is only committed below.
                 if(toAddCoin < 0)
@@ -687,7 +685,6 @@ public class GameManager : MonoBehaviour
     IEnumerator EarnEXPCorou(int _amount)
     {
         float toAddExp = _amount;
-        float currentExpFlow = _amount;
         // Counts up from the in-rank value, and the ceiling stays fixed during the animation even
         // if the gain crosses into the next rank.
         float currentNumberToShow = exp - GetRankExpReq(currentLevel);
@@ -699,7 +696,6 @@ public class GameManager : MonoBehaviour
             while(toAddExp > 0)
             {
                 toAddExp -= toAddExpPerFrame;
-                currentExpFlow += toAddExpPerFrame;
                 currentNumberToShow += toAddExpPerFrame;
 
                 if(toAddExp < 0)

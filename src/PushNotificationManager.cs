@@ -79,11 +79,6 @@ public class PushNotificationManager : MonoBehaviour
         UTNotifications.Manager.Instance.Initialize(false);
 
         LoadData();
-
-        DateTime currentTime = DateTime.UtcNow;
-        DateTime fireDate = currentTime.AddMinutes(1);
-
-        
     }
 
 	void Update()
