@@ -816,12 +816,12 @@ public class GameManager : MonoBehaviour
         // The static rnd is created in SetupMatch, or by the target pickers if missing; it must
         // exist before the first call.
         int rndIndex = rnd.Next(CatManager.instance.GetPoolOfBumperCat().Count);
-        BumperCat BumperCat = CatManager.instance.GetPoolOfBumperCat()[rndIndex];
+        BumperCat bumperCat = CatManager.instance.GetPoolOfBumperCat()[rndIndex];
 
         // Walks the pool only to find the instance that was picked, and reuses it if it is idle.
         for(int i=0; i<CatManager.instance.GetPoolOfBumperCat().Count; i++)
         {
-            if(BumperCat == CatManager.instance.GetPoolOfBumperCat()[i])
+            if(bumperCat == CatManager.instance.GetPoolOfBumperCat()[i])
             {
                 if(CatManager.instance.GetPoolOfBumperCat()[i].gameObject.activeInHierarchy == false)
                 {
@@ -831,7 +831,7 @@ public class GameManager : MonoBehaviour
         }
 
         //return new produced one if the cat is still active/being used
-        BumperCat newBumperCat = Instantiate(BumperCat,CatManager.instance.GetBumperCatPocket());        
+        BumperCat newBumperCat = Instantiate(bumperCat,CatManager.instance.GetBumperCatPocket());        
         newBumperCat.gameObject.SetActive(false);
         newBumperCat.agent.enabled = false;
         CatManager.instance.GetPoolOfBumperCat().Add(newBumperCat);
@@ -922,34 +922,34 @@ public class GameManager : MonoBehaviour
     }
     public void GivePointToBumperCatWithNumber(int _number, int _point)
     {
-        int BumperCatWithNumberValue = -1;
+        int bumperCatIndex = -1;
         for(int i=0; i<inMatchBumperCat.Count; i++)
         {
             if(_number == inMatchBumperCat[i].playerNumber)
             {
-                BumperCatWithNumberValue = i;
+                bumperCatIndex = i;
                 break;
             }
         }
-        if(BumperCatWithNumberValue < 0)
+        if(bumperCatIndex < 0)
         {
             return;
         }
 
         // Each point grows the scorer's size, power, mass and speed, in that order.
-        inMatchBumperCat[BumperCatWithNumberValue].point += _point;
-        inMatchBumperCat[BumperCatWithNumberValue].kill += 1;
+        inMatchBumperCat[bumperCatIndex].point += _point;
+        inMatchBumperCat[bumperCatIndex].kill += 1;
 
-        inMatchBumperCat[BumperCatWithNumberValue].UpdateBumperCatSize();
-        inMatchBumperCat[BumperCatWithNumberValue].UpdateBumperCatCollisionPower();
-        inMatchBumperCat[BumperCatWithNumberValue].UpdateBumperCatMass();
-        inMatchBumperCat[BumperCatWithNumberValue].UpdateBumperCatSpeed();
+        inMatchBumperCat[bumperCatIndex].UpdateBumperCatSize();
+        inMatchBumperCat[bumperCatIndex].UpdateBumperCatCollisionPower();
+        inMatchBumperCat[bumperCatIndex].UpdateBumperCatMass();
+        inMatchBumperCat[bumperCatIndex].UpdateBumperCatSpeed();
 
         // Player number 0 is always the main character (set in SetupMatch), so only its kills
         // update the HUD, lifetime stats and missions.
         if(_number == 0)
         {
-            killCountText.text = string.Format("{0}",inMatchBumperCat[BumperCatWithNumberValue].kill);
+            killCountText.text = string.Format("{0}",inMatchBumperCat[bumperCatIndex].kill);
             
             IncreaseElimCount();
             CatManager.instance.UpdateDummyCatProgress(BumperCat.UNLOCKTYPE.ELIM);
@@ -1585,7 +1585,7 @@ public class GameManager : MonoBehaviour
         arrangedResultBumperCat.Clear();
         // OrderByDescending is stable, so survivors keep their list order and the main character
         // (added first) ranks ahead of any surviving enemy.
-        arrangedResultBumperCat = inMatchBumperCat.OrderByDescending(BumperCat => BumperCat.deathOrder).ToList();
+        arrangedResultBumperCat = inMatchBumperCat.OrderByDescending(bumperCat => bumperCat.deathOrder).ToList();
 
         for(int i=0;i<arrangedResultBumperCat.Count; i++)
         {
